@@ -145,8 +145,8 @@ namespace UT.Device
         }//end GetParameter
 
         /// <summary>
-        /// XmlElement is checked before XElement, and the whole element is passed. SaveSetting
-        /// instead writes to the "SpecificAtt" child.
+        /// XmlElement is checked before XElement, and the "SpecificAtt" child is read, the one that
+        /// SaveSetting writes to.
         /// </summary>
         public void LoadSetting()
         {
@@ -155,14 +155,14 @@ namespace UT.Device
                 XmlElement xmlElement = m_Element as XmlElement;
                 if (null != xmlElement)
                 {
-                    LoadSpecificAttribute(xmlElement);
+                    LoadSpecificAttribute(xmlElement.SelectSingleNode("SpecificAtt") as XmlElement);
                 }
                 else
                 {
                     XElement xElement = m_Element as XElement;
                     if (null != xElement)
                     {
-                        LoadSpecificAttribute(xElement);
+                        LoadSpecificAttribute(xElement.Element("SpecificAtt"));
                     }
                 }
 
