@@ -192,6 +192,14 @@ namespace UT.Device
                     xmlElement = xmlElement.SelectSingleNode("SpecificAtt") as XmlElement;
                     UpdateSpecificAttribute(xmlElement);
                 }
+                else
+                {
+                    XElement xElement = m_Element as XElement;
+                    if (null != xElement)
+                    {
+                        UpdateSpecificAttribute(xElement.Element("SpecificAtt"));
+                    }
+                }
             }
         }
         /// <summary>
