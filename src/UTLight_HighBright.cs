@@ -308,9 +308,9 @@ namespace UT.Device
             {
                 if (m_SerialPort.IsOpen)
                 {
-                    // If the previous send has finished, the second argument makes the wait skip.
-                    // Otherwise it waits up to m_ReadTimeout ms for the handle.
-                    m_WaitHandle.WaitOne((int)m_ReadTimeout, m_bSendEnd);
+                    // If the previous send has finished, the wait skips (and drops a stale signal).
+                    // Otherwise it waits up to m_ReadTimeout ms until HandleOnResponse sets the handle.
+                    m_WaitHandle.WaitOne(m_bSendEnd ? 0 : (int)m_ReadTimeout);
                     // Cleared before sending, so the next call waits until HandleOnResponse sets
                     // it back to true.
                     m_bSendEnd = false;
@@ -429,6 +429,7 @@ namespace UT.Device
             // This marks the previous command as answered, so the next SetLight can send without
             // waiting.
             m_bSendEnd = true;
+            m_WaitHandle.Set();
             if (null != m_OnResponse) m_OnResponse(aMessage);
         }
         private void HandleOnTimeOut(string aMessage)
