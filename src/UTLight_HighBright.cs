@@ -318,8 +318,14 @@ namespace UT.Device
                     // Locks the port object so that two threads do not interleave partial lines.
                     // Example: channel 2, value 150 sends "2,150\r\n".
                     Monitor.Enter(m_SerialPort);
-                    m_SerialPort.Send(string.Format("{0},{1}\r\n", iChannel, iValue));
-                    Monitor.Exit(m_SerialPort);
+                    try
+                    {
+                        m_SerialPort.Send(string.Format("{0},{1}\r\n", iChannel, iValue));
+                    }
+                    finally
+                    {
+                        Monitor.Exit(m_SerialPort);
+                    }
                 }
             }
         }//end SetLight
@@ -538,9 +544,9 @@ namespace UT.Device
 
         /// <summary>
         /// This is true when no reply is still awaited. It is set by SetLight and HandleOnResponse
-        /// without a lock.
+        /// without a lock; volatile, so each thread reads the latest value.
         /// </summary>
-        private bool m_bSendEnd;
+        private volatile bool m_bSendEnd;
 
         private UTRS232 m_SerialPort;
         private EventWaitHandle m_WaitHandle;
