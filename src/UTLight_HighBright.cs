@@ -310,7 +310,7 @@ namespace UT.Device
                 {
                     // If the previous send has finished, the wait skips (and drops a stale signal).
                     // Otherwise it waits up to m_ReadTimeout ms until HandleOnResponse sets the handle.
-                    m_WaitHandle.WaitOne(m_bSendEnd ? 0 : (int)m_ReadTimeout);
+                    m_WaitHandle.WaitOne(m_bSendEnd ? 0 : m_ReadTimeout);
                     // Cleared before sending, so the next call waits until HandleOnResponse sets
                     // it back to true.
                     m_bSendEnd = false;
