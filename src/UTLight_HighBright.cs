@@ -358,9 +358,9 @@ namespace UT.Device
                     m_ReadTimeout = Convert.ToInt32(pXmlElement.GetAttribute(ELEMENT_SPECIFICATT_READTIMEOUT));
                     bResult = true;
                 }
-                catch (Exception expExp)
+                catch (Exception exp)
                 {
-                    UtLogHandler.Instance().HandleLog(LOG_TYPE.ERROR, new UtException(expExp.GetBaseException().ToString()));
+                    UtLogHandler.Instance().HandleLog(LOG_TYPE.ERROR, new UtException(exp.GetBaseException().ToString()));
                 }
             }//end if pXmlElement
 
@@ -402,9 +402,9 @@ namespace UT.Device
                     m_ReadTimeout = Convert.ToInt32(pXElement.Attribute(ELEMENT_SPECIFICATT_READTIMEOUT).Value);
                     bResult = true;
                 }
-                catch (Exception expExp)
+                catch (Exception exp)
                 {
-                    UtLogHandler.Instance().HandleLog(LOG_TYPE.ERROR, new UtException(expExp.GetBaseException().ToString()));
+                    UtLogHandler.Instance().HandleLog(LOG_TYPE.ERROR, new UtException(exp.GetBaseException().ToString()));
                 }
             }//end if pXElement
 
