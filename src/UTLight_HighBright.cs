@@ -317,14 +317,9 @@ namespace UT.Device
 
                     // Locks the port object so that two threads do not interleave partial lines.
                     // Example: channel 2, value 150 sends "2,150\r\n".
-                    Monitor.Enter(m_SerialPort);
-                    try
+                    lock (m_SerialPort)
                     {
                         m_SerialPort.Send(string.Format("{0},{1}\r\n", iChannel, iValue));
-                    }
-                    finally
-                    {
-                        Monitor.Exit(m_SerialPort);
                     }
                 }
             }
